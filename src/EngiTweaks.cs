@@ -163,8 +163,8 @@ namespace IxneVio
             v.mustKeyPress = false;
             v.rechargeStock = 1;
             v.requiredStock = 1;
-            // With zero consumed, activating does not spend stock. The stock of 2 and the 10
-            // second recharge only control whether the skill can be activated.
+            // With zero consumed, activating spends no stock: the Vanquisher state spends one when
+            // it places the turret.
             v.stockToConsume = 0;
             v.icon = skillIcon[6];
             v.skillDescriptionToken = "ENGI_SPECIAL_VANQUISHER_DESCRIPTION";

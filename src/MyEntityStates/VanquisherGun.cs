@@ -87,6 +87,34 @@ namespace IxneVio.MyEntityStates
         }
 
 
+        public void Shoot()
+        {
+            targetHurtBox = PickNextTarget(base.characterBody.corePosition);
+            if (targetHurtBox)
+            {
+                OrbManager.instance.AddOrb(new ChainGunOrb(orbEffectObject)
+                {
+                    origin = base.characterBody.corePosition,
+                    target = targetHurtBox,
+                    attacker = base.gameObject,
+                    teamIndex = TeamComponent.GetObjectTeam(base.gameObject),
+                    damageValue = damageCoefficient * damageStat,
+                    isCrit = base.RollCrit(),
+                    procCoefficient = procCoefficient,
+                    speed = orbSpeed,
+                    bouncesRemaining = additionalBounces,
+                    bounceRange = bounceRange,
+                    damageCoefficientPerBounce = damageCoefficientPerBounce,
+                    targetsToFindPerBounce = targetsToFindPerBounce,
+                    canBounceOnSameTarget = canBounceOnSameTarget
+                });
+            }
+            EffectManager.SimpleMuzzleFlash(muzzleFlashPrefab, base.gameObject, muzzleName, false);
+            Util.PlaySound(fireSoundString, base.gameObject);
+            currentShotCount++;
+            timerTwo = 0f;
+        }
+
         public HurtBox PickNextTarget(Vector3 position)
         {
             // Built once, then reused on later calls.
