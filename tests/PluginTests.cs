@@ -114,8 +114,8 @@ public class PluginTests
         Assert.IsType<VanquisherGun>(machine.state);
         Step(0.1f);
         Assert.IsType<Idle>(machine.state);
-        // Shots 1 to 5 of shotCount 6, each damageCoefficient 0.2 x damage 10.
-        Assert.Equal(90f, near.health, 3);
+        // shotCount 6 shots, each damageCoefficient 0.2 x damage 10.
+        Assert.Equal(88f, near.health, 3);
         Assert.Equal(300f, ally.health + far.health + outside.health);
     }
 
@@ -126,7 +126,7 @@ public class PluginTests
         Weapon(Spawn(plugin.vanquisherPrefab, 3000), gun);
         Assert.Null(gun.PickNextTarget(new Vector3(0, 0, 3000)));
         gun.Shoot();
-        Assert.Equal(2, gun.currentShotCount);
+        Assert.Equal(1, gun.currentShotCount);
     }
 
     [Fact]

@@ -25,7 +25,7 @@ namespace IxneVio.MyEntityStates
         public float damageCoefficient = 0.2f;
         public float orbSpeed = 500f;
         public int shotCount = 6;
-        public int currentShotCount = 1;
+        public int currentShotCount = 0;
         public float procCoefficient = 1f;
         public int additionalBounces = 2;
         public float bounceRange = 50;
