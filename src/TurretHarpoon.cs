@@ -29,12 +29,13 @@ namespace IxneVio
         public bool isGauss;
         public bool vanquisher = false;
         /// <summary>
-        /// Resolved while the component is being constructed. This requires the BepInEx_Manager
-        /// object to exist and to carry an EngiTweaks component.
+        /// Resolved in Awake. This requires the BepInEx_Manager object to exist and to carry an
+        /// EngiTweaks component.
         /// </summary>
-        public EngiTweaks mainScript = GameObject.Find("BepInEx_Manager").GetComponent<EngiTweaks>();
+        public EngiTweaks mainScript;
         public void Awake()
         {
+            mainScript = GameObject.Find("BepInEx_Manager").GetComponent<EngiTweaks>();
             RoR2.Skills.SkillDef beamSkill = Addressables.LoadAssetAsync<RoR2.Skills.SkillDef>("RoR2/Base/Engi/EngiTurretFireBeam.asset").WaitForCompletion();
             RoR2.Skills.SkillDef gaussSkill = Addressables.LoadAssetAsync<RoR2.Skills.SkillDef>("RoR2/Base/Engi/EngiTurretBodyTurret.asset").WaitForCompletion();
 

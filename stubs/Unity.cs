@@ -47,11 +47,16 @@ namespace UnityEngine
 
         public Transform transform => GetComponent<Transform>();
 
-        public static GameObject Find(string name) => scene.Find(g => g.name == name);
+        private static int constructing;
+
+        // As in Unity, a component's constructor and field initializers may not call Find.
+        public static GameObject Find(string name) => constructing > 0 ? throw new InvalidOperationException("Find in a constructor") : scene.Find(g => g.name == name);
 
         public T AddComponent<T>() where T : Component, new()
         {
+            constructing++;
             var component = new T { gameObject = this };
+            constructing--;
             components.Add(component);
             if (inScene) Call(component, "Awake");
             return component;
