@@ -68,8 +68,8 @@ namespace IxneVio
         private void AddVanquisherGunSkill() // VanquishMode
         {
             //Add names
-            LanguageAPI.Add("ENGI_SPECIAL_VANQUISHER_NAME", "TR-40 Vanquisher Auto-Turret");
-            LanguageAPI.Add("ENGI_SPECIAL_VANQUISHER_DESCRIPTION", "Fire a piercing ballista arrow for <style=cIsDamage>600% damage</style>.");
+            LanguageAPI.Add("ENGI_VANQUISHER_PRIMARY_NAME", "TR-40 Vanquisher Auto-Turret");
+            LanguageAPI.Add("ENGI_VANQUISHER_PRIMARY_DESCRIPTION", "Fire a piercing ballista arrow for <style=cIsDamage>600% damage</style>.");
 
 
 
@@ -92,9 +92,9 @@ namespace IxneVio
             v.requiredStock = 1;
             v.stockToConsume = 1;
             v.icon = null; // The description says no cooldown so not sure if we'll give it an icon, the turret health bar would be really cool for this.
-            v.skillDescriptionToken = "ENGI_SPECIAL_VANQUISHER_DESCRIPTION";
-            v.skillName = "ENGI_SPECIAL_VANQUISHER_NAME";
-            v.skillNameToken = "ENGI_SPECIAL_VANQUISHER_NAME";
+            v.skillDescriptionToken = "ENGI_VANQUISHER_PRIMARY_DESCRIPTION";
+            v.skillName = "ENGI_VANQUISHER_PRIMARY_NAME";
+            v.skillNameToken = "ENGI_VANQUISHER_PRIMARY_NAME";
 
             ContentAddition.AddSkillDef(v);
             vanquisherG = v;
@@ -138,8 +138,6 @@ namespace IxneVio
         private void AddVanquisherTurretSkill() //Vanquish action
         {
 
-            // The two methods register the same language tokens. The description set by whichever
-            // runs later is the one that remains.
             vanquisherPrefab.AddComponent<TurretHarpoon>();
 
 
