@@ -51,7 +51,7 @@ namespace IxneVio.MyEntityStates
             timer = 0;
             base.OnEnter();
             missileAlt = false;
-            targetHurtBox = new HurtBox();
+            targetHurtBox = null;
             // Faster attack speed shortens everything: with baseDuration 1 and attackSpeedStat 2,
             // duration is 0.5 s and each shot interval 0.05 s.
             duration = baseDuration / attackSpeedStat;
