@@ -197,9 +197,9 @@ namespace IxneVio
             mainHarpoon.GetComponent<RoR2.Projectile.ProjectileController>().procCoefficient = 0.2f;
 
             On.RoR2.MissileUtils.FireMissile_Vector3_CharacterBody_ProcChainMask_GameObject_float_bool_GameObject_DamageColorIndex_Vector3_float_bool += (orig,
-                self,
                 position,
-                ProcChainMask,
+                attackerBody,
+                procChainMask,
                 victim,
                 missileDamage,
                 isCrit,
@@ -212,17 +212,17 @@ namespace IxneVio
                 // If the source has an input bank, its aim direction is recorded; otherwise its
                 // world position is recorded. The painter hook uses either value as a rotation
                 // axis.
-                InputBankTest aimRay = position.GetComponent<InputBankTest>();
-                if (aimRay)
+                InputBankTest inputBank = attackerBody.GetComponent<InputBankTest>();
+                if (inputBank)
                 {
-                    missileFirst = aimRay.aimDirection;
+                    missileFirst = inputBank.aimDirection;
                 }
                 else
                 {
-                    missileFirst = position.transform.position;
+                    missileFirst = attackerBody.transform.position;
                 }
 
-                orig(self, position, ProcChainMask, victim, missileDamage, isCrit, projectilePrefab, damageColorIndex, initialDirection, force, addMissileProc);
+                orig(position, attackerBody, procChainMask, victim, missileDamage, isCrit, projectilePrefab, damageColorIndex, initialDirection, force, addMissileProc);
             };
 
             On.EntityStates.Engi.EngiMissilePainter.Fire.FireMissile += (orig, self, target, position) =>
