@@ -32,7 +32,7 @@ namespace IxneVio
         /// Set by the FireMissile hook and read later by the painter hook, so it holds whatever the
         /// most recent missile's source produced.
         /// </summary>
-        public Vector3 missileFirst;
+        public Vector3 missileAxis;
         /// <summary>
         /// Field initializers run when the plugin component is constructed, so these assets are
         /// loaded synchronously before Awake.
@@ -43,8 +43,8 @@ namespace IxneVio
         public Sprite[] skillIcon = Addressables.LoadAssetAsync<Sprite[]>("RoR2/Base/Engi/texEngiSkillIcons.png").WaitForCompletion();
         public GameObject vanquisherPrefab;
         public GameObject vanquisherMasterPrefab;
-        public SkillDef vanquisherG;
-        public SkillDef vanquisherS;
+        public SkillDef vanquisherGunSkill;
+        public SkillDef vanquisherSpecialSkill;
 
         public void Awake()
         {
@@ -97,7 +97,7 @@ namespace IxneVio
             v.skillNameToken = "ENGI_VANQUISHER_PRIMARY_NAME";
 
             ContentAddition.AddSkillDef(v);
-            vanquisherG = v;
+            vanquisherGunSkill = v;
 
 
 
@@ -170,7 +170,7 @@ namespace IxneVio
             v.skillNameToken = "ENGI_SPECIAL_VANQUISHER_NAME";
 
             ContentAddition.AddSkillDef(v);
-            vanquisherS = v;
+            vanquisherSpecialSkill = v;
 
 
 
@@ -215,11 +215,11 @@ namespace IxneVio
                 InputBankTest inputBank = attackerBody.GetComponent<InputBankTest>();
                 if (inputBank)
                 {
-                    missileFirst = inputBank.aimDirection;
+                    missileAxis = inputBank.aimDirection;
                 }
                 else
                 {
-                    missileFirst = attackerBody.transform.position;
+                    missileAxis = attackerBody.transform.position;
                 }
 
                 orig(position, attackerBody, procChainMask, victim, missileDamage, isCrit, projectilePrefab, damageColorIndex, initialDirection, force, addMissileProc);
@@ -233,11 +233,11 @@ namespace IxneVio
                 orig(self, target, position);
                 // Rotating up by minus and plus 45 degrees around the recorded axis gives the two
                 // side harpoon directions.
-                Vector3 aimedDirection1 = Quaternion.AngleAxis(-45, missileFirst) * Vector3.up;
+                Vector3 aimedDirection1 = Quaternion.AngleAxis(-45, missileAxis) * Vector3.up;
                 Quaternion orientation1 = RoR2.Util.QuaternionSafeLookRotation(aimedDirection1);
 
 
-                Vector3 aimedDirection3 = Quaternion.AngleAxis(45, missileFirst) * Vector3.up;
+                Vector3 aimedDirection3 = Quaternion.AngleAxis(45, missileAxis) * Vector3.up;
                 Quaternion orientation3 = RoR2.Util.QuaternionSafeLookRotation(aimedDirection3);
 
                 // The extra harpoons each roll crit on their own and start with an empty proc

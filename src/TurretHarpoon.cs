@@ -41,7 +41,7 @@ namespace IxneVio
 
             character = GetComponent<CharacterBody>();
 
-            if (gameObject.GetComponent<RoR2.SkillLocator>().primary.skillDef == mainScript.vanquisherG)
+            if (gameObject.GetComponent<RoR2.SkillLocator>().primary.skillDef == mainScript.vanquisherGunSkill)
             {
 
             }

@@ -85,7 +85,7 @@ public class PluginTests
         GameObject engi = Spawn(plugin.engiBodyPrefab, 1000);
         engi.AddComponent<Inventory>().GiveItem("Hoof");
         GenericSkill special = engi.GetComponent<SkillLocator>().special;
-        special.SetBaseSkill(plugin.vanquisherS);
+        special.SetBaseSkill(plugin.vanquisherSpecialSkill);
         var before = UnityEngine.Object.FindObjectsOfType<CharacterBody>();
         for (int stock = 2; stock >= 0; stock--)
         {
