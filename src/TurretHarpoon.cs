@@ -71,10 +71,10 @@ namespace IxneVio
             float fireRate = 0.1f * character.attackSpeed;
 
             //Conversion of fire rate to time between shots
-            float tempo = 1 / (fireRate);
+            float timeBetweenShots = 1 / fireRate;
 
             //Whether the turret can shoot the missile
-            if (cooldown > tempo)
+            if (cooldown > timeBetweenShots)
             {
                 cooldown = 0;
 
