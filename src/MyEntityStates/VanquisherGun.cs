@@ -43,7 +43,7 @@ namespace IxneVio.MyEntityStates
         private float duration;
         private float shotDuration;
         public float timer = 0f;
-        public float timerTwo = 0f;
+        public float shotTimer = 0f;
         public bool missileAlt = false;
 
         public override void OnEnter()
@@ -70,14 +70,14 @@ namespace IxneVio.MyEntityStates
 
             // Both checks must hold; once currentShotCount reaches shotCount, Shoot is no longer
             // called from here.
-            if (timerTwo >= shotDuration && shotCount > currentShotCount)
+            if (shotTimer >= shotDuration && shotCount > currentShotCount)
             {
                 this.Shoot();
             }
             // Inside FixedUpdate, Time.deltaTime gives the fixed step, so both timers keep pace
             // with fixedAge.
             timer += Time.deltaTime;
-            timerTwo += Time.deltaTime;
+            shotTimer += Time.deltaTime;
             // Only the authoritative instance requests the return to the main state.
             if (base.fixedAge >= duration && base.isAuthority)
             {
@@ -112,7 +112,7 @@ namespace IxneVio.MyEntityStates
             EffectManager.SimpleMuzzleFlash(muzzleFlashPrefab, base.gameObject, muzzleName, false);
             Util.PlaySound(fireSoundString, base.gameObject);
             currentShotCount++;
-            timerTwo = 0f;
+            shotTimer = 0f;
         }
 
         public HurtBox PickNextTarget(Vector3 position)
@@ -134,8 +134,7 @@ namespace IxneVio.MyEntityStates
             search.RefreshCandidates();
             // Results are sorted by distance, so this is the nearest one, or null when nothing is
             // in range.
-            HurtBox hurtBox = search.GetResults().Select(v => v).FirstOrDefault();
-            return hurtBox;
+            return search.GetResults().FirstOrDefault();
         }
 
 
