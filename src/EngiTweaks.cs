@@ -56,7 +56,7 @@ namespace IxneVio
             // Must also run after AddTurretHarpoon, since it reads and rewrites the skills on
             // vanquisherPrefab.
             AddVanquisherGunSkill();
-            EditICMBAngle();
+            EditICBMAngle();
             TripleHarpoonMissiles();
 
 
@@ -242,10 +242,10 @@ namespace IxneVio
 
                 // The extra harpoons each roll crit on their own and start with an empty proc
                 // chain.
-                MissileUtils.FireMissile(self.inputBank.aimOrigin, self.characterBody, new ProcChainMask(), target.gameObject, self.damageStat * (EntityStates.Engi.EngiMissilePainter.Fire.damageCoefficient), self.RollCrit(), mainHarpoon, DamageColorIndex.Default, orientation1 * Vector3.forward, 0f, false);
+                MissileUtils.FireMissile(self.inputBank.aimOrigin, self.characterBody, new ProcChainMask(), target.gameObject, self.damageStat * EntityStates.Engi.EngiMissilePainter.Fire.damageCoefficient, self.RollCrit(), mainHarpoon, DamageColorIndex.Default, orientation1 * Vector3.forward, 0f, false);
 
 
-                MissileUtils.FireMissile(self.inputBank.aimOrigin, self.characterBody, new ProcChainMask(), target.gameObject, self.damageStat * (EntityStates.Engi.EngiMissilePainter.Fire.damageCoefficient), self.RollCrit(), mainHarpoon, DamageColorIndex.Default, orientation3 * Vector3.forward, 0f, false);
+                MissileUtils.FireMissile(self.inputBank.aimOrigin, self.characterBody, new ProcChainMask(), target.gameObject, self.damageStat * EntityStates.Engi.EngiMissilePainter.Fire.damageCoefficient, self.RollCrit(), mainHarpoon, DamageColorIndex.Default, orientation3 * Vector3.forward, 0f, false);
 
 
             };
@@ -301,7 +301,7 @@ namespace IxneVio
             };
             #endregion
         }
-        private void EditICMBAngle()
+        private void EditICBMAngle()
         {
             IL.RoR2.MissileUtils.FireMissile_Vector3_CharacterBody_ProcChainMask_GameObject_float_bool_GameObject_DamageColorIndex_Vector3_float_bool += (il) =>
             {
